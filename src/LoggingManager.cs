@@ -195,21 +195,26 @@ namespace UpgradeDatabaseSQLCE
         {
             bool result = false;
 
-            // Exception.ToString() already holds the type, message and stack trace. If the other
-            // flags are set, those details appear twice.
+            // Name writes the exception's type name; the other details have lines of their own.
             if ((exceptionDescriptionLevel & ExceptionDescriptionLevels.Name) == ExceptionDescriptionLevels.Name)
-                m_LogContents.Append(newLine + DateTime.Now.ToString("yyyy-MM-dd-HH.mm.ss", CultureInfo.CurrentCulture) + "         Name           : " + exceptiontolog.ToString());
+                m_LogContents.Append(newLine + DateTime.Now.ToString("yyyy-MM-dd-HH.mm.ss", CultureInfo.CurrentCulture) + "         Name           : " + exceptiontolog.GetType().FullName);
 
             if (((exceptionDescriptionLevel & ExceptionDescriptionLevels.Description) == ExceptionDescriptionLevels.Description) && !string.IsNullOrEmpty(exceptiontolog.Message.ToString()))
                 m_LogContents.Append(newLine + DateTime.Now.ToString("yyyy-MM-dd-HH.mm.ss", CultureInfo.CurrentCulture) + "         Description    : " + exceptiontolog.Message.ToString().Trim());
 
+            if ((exceptionDescriptionLevel & ExceptionDescriptionLevels.Source) == ExceptionDescriptionLevels.Source)
+                m_LogContents.Append(newLine + DateTime.Now.ToString("yyyy-MM-dd-HH.mm.ss", CultureInfo.CurrentCulture) + "         Source         : " + exceptiontolog.Source);
+
+            if ((exceptionDescriptionLevel & ExceptionDescriptionLevels.Target) == ExceptionDescriptionLevels.Target)
+                m_LogContents.Append(newLine + DateTime.Now.ToString("yyyy-MM-dd-HH.mm.ss", CultureInfo.CurrentCulture) + "         Target         : " + exceptiontolog.TargetSite);
+
             if (((exceptionDescriptionLevel & ExceptionDescriptionLevels.StackTrace) == ExceptionDescriptionLevels.StackTrace) && (exceptiontolog.StackTrace != null))
                 m_LogContents.Append(newLine + DateTime.Now.ToString("yyyy-MM-dd-HH.mm.ss", CultureInfo.CurrentCulture) + "   Stack Trace    : " + exceptiontolog.StackTrace.ToString().Trim());
 
-            // GetInnerExceptionText starts from the exception itself, so this line repeats the
-            // outer exception before its inner ones.
+            // GetInnerExceptionText starts from the inner exception and follows its chain; with no
+            // inner exception the line is left empty.
             if ((exceptionDescriptionLevel & ExceptionDescriptionLevels.InnerException) == ExceptionDescriptionLevels.InnerException)
-                m_LogContents.Append(newLine + DateTime.Now.ToString("yyyy-MM-dd-HH.mm.ss", CultureInfo.CurrentCulture) + "   Inner Excption : " + GetInnerExceptionText(exceptiontolog));
+                m_LogContents.Append(newLine + DateTime.Now.ToString("yyyy-MM-dd-HH.mm.ss", CultureInfo.CurrentCulture) + "   Inner Excption : " + GetInnerExceptionText(exceptiontolog.InnerException));
            
             m_LogContents.Append("\r\n-------------------------------------------------------------------");
 
