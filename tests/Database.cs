@@ -32,7 +32,13 @@ namespace UpgradeDatabaseSQLCE.Tests
         /// </summary>
         public static string Columns(string path, string table)
         {
-            return (string)Query(path, "SELECT group_concat(name) FROM pragma_table_info('" + table + "')");
+            using (SqliteConnection connection = new SqliteConnection("Data Source=" + path))
+            using (SqliteCommand command = new SqliteCommand("SELECT group_concat(name) FROM pragma_table_info(@table)", connection))
+            {
+                connection.Open();
+                command.Parameters.AddWithValue("@table", table);
+                return (string)command.ExecuteScalar();
+            }
         }
     }
 }
