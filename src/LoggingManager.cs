@@ -15,7 +15,7 @@ namespace UpgradeDatabaseSQLCE
     public class LoggingManager
     {
         /// <summary>
-        /// Lock object for creating the singleton instance
+        /// Lock object for creating the singleton instance and for building and writing each entry
         /// </summary>
         private static object locker = typeof(LoggingManager);
         /// <summary>
@@ -145,9 +145,13 @@ namespace UpgradeDatabaseSQLCE
             if (level >= loggingLevel)
             {
                 // The timestamp is year-month-day-hour.minute.second, with dots only between the
-                // time parts.
-                m_LogContents.Append(newLine + DateTime.Now.ToString("yyyy-MM-dd-HH.mm.ss", CultureInfo.CurrentCulture) + "   " + level.ToString() + ":  " + message);
-                WriteLogToFile();
+                // time parts. The entry is built in the shared buffer, so one thread at a time
+                // builds and writes.
+                lock (locker)
+                {
+                    m_LogContents.Append(newLine + DateTime.Now.ToString("yyyy-MM-dd-HH.mm.ss", CultureInfo.CurrentCulture) + "   " + level.ToString() + ":  " + message);
+                    WriteLogToFile();
+                }
             }
         }
 
@@ -167,9 +171,12 @@ namespace UpgradeDatabaseSQLCE
             }
             if (level >= loggingLevel)
             {
-                m_LogContents.Append(newLine + DateTime.Now.ToString("yyyy-MM-dd-HH.mm.ss", CultureInfo.CurrentCulture) + "   " + level.ToString() + ":" + message);
-                BuildExceptionLog(exception);
-                WriteLogToFile();
+                lock (locker)
+                {
+                    m_LogContents.Append(newLine + DateTime.Now.ToString("yyyy-MM-dd-HH.mm.ss", CultureInfo.CurrentCulture) + "   " + level.ToString() + ":" + message);
+                    BuildExceptionLog(exception);
+                    WriteLogToFile();
+                }
             }                     
         }
 
@@ -181,9 +188,12 @@ namespace UpgradeDatabaseSQLCE
             }
             if (level >= loggingLevel)
             {
-                m_LogContents.Append(newLine + DateTime.Now.ToString("yyyy-MM-dd-HH.mm.ss", CultureInfo.CurrentCulture) + "   " + level.ToString());
-                BuildExceptionLog(exception);
-                WriteLogToFile();
+                lock (locker)
+                {
+                    m_LogContents.Append(newLine + DateTime.Now.ToString("yyyy-MM-dd-HH.mm.ss", CultureInfo.CurrentCulture) + "   " + level.ToString());
+                    BuildExceptionLog(exception);
+                    WriteLogToFile();
+                }
             }
         }
 

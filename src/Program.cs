@@ -79,9 +79,11 @@ namespace UpgradeDatabaseSQLCE
         #region Upgrade database
         static void UpgradeDatabase(string databaseFilePath)
         {
-            SqlCeEngine engine = new SqlCeEngine("Data Source=" + databaseFilePath);
-            // Upgrades the file in place to the 4.0 format.
-            SqlCeUpgrade.EnsureVersion40(engine, databaseFilePath);
+            using (SqlCeEngine engine = new SqlCeEngine("Data Source=" + databaseFilePath))
+            {
+                // Upgrades the file in place to the 4.0 format.
+                SqlCeUpgrade.EnsureVersion40(engine, databaseFilePath);
+            }
         }
         #endregion
 

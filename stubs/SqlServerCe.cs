@@ -3,8 +3,9 @@
 // to SQLite through Mono.Data.Sqlite: each .sdf file is an SQLite file, and its format version
 // lives in PRAGMA user_version, 40 meaning 4.0. The SQL runs as it is written, but for what SQLite
 // can't run, which SqlCeCommand translates: INFORMATION_SCHEMA.COLUMNS, IDENTITY(seed,increment)
-// and ALTER TABLE ... ALTER COLUMN. Left out: identity seeds and increments (the clause is
-// dropped), the check of a FOREIGN KEY's target at CREATE TABLE, and the rest of the engine.
+// and ALTER TABLE ... ALTER COLUMN. A constraint's name must be new to the file, as the engine
+// keeps constraint names unique. Left out: identity seeds and increments (the clause is dropped),
+// the check of a FOREIGN KEY's target at CREATE TABLE, and the rest of the engine.
 using System.Data.Common;
 using System.IO;
 using System.Text.RegularExpressions;
@@ -84,7 +85,7 @@ namespace System.Data.SqlServerCe
         }
     }
 
-    public class SqlCeEngine
+    public class SqlCeEngine : IDisposable
     {
         readonly string path;
 
@@ -104,6 +105,13 @@ namespace System.Data.SqlServerCe
                 command.ExecuteNonQuery();
             }
         }
+
+        /// <summary>
+        /// Holds nothing open: Upgrade closes the file when it is done.
+        /// </summary>
+        public void Dispose()
+        {
+        }
     }
 
     public class SqlCeCommand : IDisposable
@@ -116,6 +124,7 @@ namespace System.Data.SqlServerCe
         static readonly Regex Columns = new Regex(@"INFORMATION_SCHEMA\.COLUMNS", RegexOptions.IgnoreCase);
         static readonly Regex Identity = new Regex(@"IDENTITY\s*\(\s*\d+\s*,\s*\d+\s*\)", RegexOptions.IgnoreCase);
         static readonly Regex AlterColumn = new Regex(@"^\s*ALTER\s+TABLE\s+(\S+)\s+ALTER\s+COLUMN\s+\[?(\w+)\]?\s+([^;]+?)[\s;]*$", RegexOptions.IgnoreCase);
+        static readonly Regex Constraint = new Regex(@"CONSTRAINT\s+\[?(\w+)", RegexOptions.IgnoreCase);
 
         readonly string commandText;
         readonly SqliteCommand inner = new SqliteCommand();
@@ -132,7 +141,9 @@ namespace System.Data.SqlServerCe
 
         public int ExecuteNonQuery()
         {
-            return Prepare().ExecuteNonQuery();
+            SqliteCommand command = Prepare();
+            RefuseTakenConstraintNames();
+            return command.ExecuteNonQuery();
         }
 
         public SqlCeDataReader ExecuteReader()
@@ -150,6 +161,27 @@ namespace System.Data.SqlServerCe
             inner.Connection = Connection.Inner;
             inner.CommandText = Translate(commandText);
             return inner;
+        }
+
+        /// <summary>
+        /// SQLite lets the constraints of two tables share a name, which the engine refuses.
+        /// </summary>
+        void RefuseTakenConstraintNames()
+        {
+            using (SqliteCommand schema = new SqliteCommand("SELECT group_concat(sql, ' ') FROM sqlite_master WHERE type = 'table'", Connection.Inner))
+            {
+                string tables = schema.ExecuteScalar() as string ?? string.Empty;
+                foreach (Match name in Constraint.Matches(commandText))
+                {
+                    foreach (Match taken in Constraint.Matches(tables))
+                    {
+                        if (string.Equals(name.Groups[1].Value, taken.Groups[1].Value, StringComparison.OrdinalIgnoreCase))
+                        {
+                            throw new DuplicateNameException("The constraint " + name.Groups[1].Value + " already exists.");
+                        }
+                    }
+                }
+            }
         }
 
         static string Translate(string sql)

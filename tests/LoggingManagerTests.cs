@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using Xunit;
 
 namespace UpgradeDatabaseSQLCE.Tests
@@ -35,6 +36,35 @@ namespace UpgradeDatabaseSQLCE.Tests
 
             string log = ReadLog();
             Assert.Matches(@"^\r\n\d{4}-\d{2}-\d{2}-\d{2}\.\d{2}\.\d{2}   Error:  kept$", log);
+        }
+
+        [Fact]
+        public void LogFromTwoThreadsAtOnceKeepsEveryEntryWhole()
+        {
+            Thread[] threads = new Thread[2];
+            for (int t = 0; t < threads.Length; t++)
+            {
+                string message = "thread " + t;
+                threads[t] = new Thread(() =>
+                {
+                    for (int i = 0; i < 200; i++)
+                    {
+                        LoggingManager.Logger.Log(LoggingLevels.Info, message);
+                    }
+                });
+            }
+            foreach (Thread thread in threads)
+            {
+                thread.Start();
+            }
+            foreach (Thread thread in threads)
+            {
+                thread.Join();
+            }
+
+            string[] lines = ReadLog().Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+            Assert.Equal(400, lines.Length);
+            Assert.All(lines, line => Assert.Matches(@"^[0-9.-]+   Info:  thread [01]$", line));
         }
 
         [Fact]

@@ -52,6 +52,7 @@ namespace UpgradeDatabaseSQLCE.Tests
             Assert.EndsWith(",Password", Database.Columns(userData, "Fleet_Table"));
             Assert.EndsWith(",Password", Database.Columns(userData, "Subfleet_Table"));
             Assert.Equal(6L + 20L, Database.Query(userData, "SELECT COUNT(*) FROM sqlite_master WHERE type = 'table'"));
+            Assert.Equal("Trip_ID,Vehicle_ID,Version_Number,Trip_Extract_Date,Trip_Data", Database.Columns(userData, "RoadRelay_Trip_Table"));
             Assert.Equal("image", Database.Query(userData, "SELECT type FROM pragma_table_info('Change_Report_Table') WHERE name = 'FnP_Data'"));
             Assert.Equal("report", Database.Query(userData, "SELECT CAST(FnP_Data AS text) FROM Change_Report_Table"));
 
