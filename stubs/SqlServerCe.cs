@@ -168,12 +168,17 @@ namespace System.Data.SqlServerCe
         /// </summary>
         void RefuseTakenConstraintNames()
         {
+            MatchCollection names = Constraint.Matches(commandText);
+            if (names.Count == 0)
+            {
+                return;
+            }
             using (SqliteCommand schema = new SqliteCommand("SELECT group_concat(sql, ' ') FROM sqlite_master WHERE type = 'table'", Connection.Inner))
             {
-                string tables = schema.ExecuteScalar() as string ?? string.Empty;
-                foreach (Match name in Constraint.Matches(commandText))
+                MatchCollection takenNames = Constraint.Matches(schema.ExecuteScalar() as string ?? string.Empty);
+                foreach (Match name in names)
                 {
-                    foreach (Match taken in Constraint.Matches(tables))
+                    foreach (Match taken in takenNames)
                     {
                         if (string.Equals(name.Groups[1].Value, taken.Groups[1].Value, StringComparison.OrdinalIgnoreCase))
                         {
