@@ -18,11 +18,11 @@ namespace UpgradeDatabaseSQLCE
         {
             try
             {
-                if (!CheckIfVersionColumnExists(filename, "GearingSpecDatabase", "Version"))
+                if (!CheckIfColumnExists(filename, "GearingSpecDatabase", "Version"))
                 {
                     AlterGearingSpecTable(filename);
                 }
-                if (!CheckIfVersionColumnExists(filename, "EngineSpecDatabase", "Version"))
+                if (!CheckIfColumnExists(filename, "EngineSpecDatabase", "Version"))
                 {
                     AlterEngineSpecTable(filename);
                 }
@@ -65,11 +65,11 @@ namespace UpgradeDatabaseSQLCE
         }
 
         /// <summary>
-        /// Despite its name, this is used for any column. The result is true only when exactly one
-        /// matching row is counted. If the table itself is missing, the result is false, and the
-        /// ALTER that follows then fails and throws to the caller.
+        /// The result is true only when exactly one matching row is counted. If the table itself is
+        /// missing, the result is false, and the ALTER that follows then fails and throws to the
+        /// caller.
         /// </summary>
-        private static bool CheckIfVersionColumnExists(string filename, string tableName, string columnName)
+        private static bool CheckIfColumnExists(string filename, string tableName, string columnName)
         {
             string conStr = "Data Source=" + filename;
             int count = -1;
@@ -104,11 +104,11 @@ namespace UpgradeDatabaseSQLCE
         {
             try
             {
-                if (!CheckIfVersionColumnExists(filename, "Fleet_Table", "Password"))
+                if (!CheckIfColumnExists(filename, "Fleet_Table", "Password"))
                 {
                     AlterFleetTable(filename);
                 }
-                if (!CheckIfVersionColumnExists(filename, "SubFleet_Table", "Password"))
+                if (!CheckIfColumnExists(filename, "SubFleet_Table", "Password"))
                 {
                     AlterSubSpecTable(filename);
                 }
