@@ -110,7 +110,7 @@ namespace UpgradeDatabaseSQLCE
                 }
                 if (!CheckIfColumnExists(filename, "SubFleet_Table", "Password"))
                 {
-                    AlterSubSpecTable(filename);
+                    AlterSubFleetTable(filename);
                 }
             }
             catch
@@ -131,7 +131,7 @@ namespace UpgradeDatabaseSQLCE
                 }
             }
         }
-        public static void AlterSubSpecTable(string filename)
+        public static void AlterSubFleetTable(string filename)
         {
             string conStr = "Data Source=" + filename;
             using (SqlCeConnection con = new SqlCeConnection(conStr))
