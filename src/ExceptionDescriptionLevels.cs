@@ -1,9 +1,8 @@
 using System;
-using System.Data.SqlServerCe;
 
 namespace UpgradeDatabaseSQLCE
 {
-    #region SQLCUtility
+    #region ExceptionDescriptionLevels enum
     /// <summary>
     /// Bit flags, so values can be combined, e.g. Name | StackTrace = 17.
     /// </summary>
