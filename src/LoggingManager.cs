@@ -203,14 +203,12 @@ namespace UpgradeDatabaseSQLCE
         /// </summary>
         bool BuildExceptionLog(Exception exceptiontolog)
         {
-            bool result = false;
-
             // Name writes the exception's type name; the other details have lines of their own.
             if ((exceptionDescriptionLevel & ExceptionDescriptionLevels.Name) == ExceptionDescriptionLevels.Name)
                 m_LogContents.Append(newLine + DateTime.Now.ToString("yyyy-MM-dd-HH.mm.ss", CultureInfo.CurrentCulture) + "         Name           : " + exceptiontolog.GetType().FullName);
 
-            if (((exceptionDescriptionLevel & ExceptionDescriptionLevels.Description) == ExceptionDescriptionLevels.Description) && !string.IsNullOrEmpty(exceptiontolog.Message.ToString()))
-                m_LogContents.Append(newLine + DateTime.Now.ToString("yyyy-MM-dd-HH.mm.ss", CultureInfo.CurrentCulture) + "         Description    : " + exceptiontolog.Message.ToString().Trim());
+            if (((exceptionDescriptionLevel & ExceptionDescriptionLevels.Description) == ExceptionDescriptionLevels.Description) && !string.IsNullOrEmpty(exceptiontolog.Message))
+                m_LogContents.Append(newLine + DateTime.Now.ToString("yyyy-MM-dd-HH.mm.ss", CultureInfo.CurrentCulture) + "         Description    : " + exceptiontolog.Message.Trim());
 
             if ((exceptionDescriptionLevel & ExceptionDescriptionLevels.Source) == ExceptionDescriptionLevels.Source)
                 m_LogContents.Append(newLine + DateTime.Now.ToString("yyyy-MM-dd-HH.mm.ss", CultureInfo.CurrentCulture) + "         Source         : " + exceptiontolog.Source);
@@ -219,18 +217,16 @@ namespace UpgradeDatabaseSQLCE
                 m_LogContents.Append(newLine + DateTime.Now.ToString("yyyy-MM-dd-HH.mm.ss", CultureInfo.CurrentCulture) + "         Target         : " + exceptiontolog.TargetSite);
 
             if (((exceptionDescriptionLevel & ExceptionDescriptionLevels.StackTrace) == ExceptionDescriptionLevels.StackTrace) && (exceptiontolog.StackTrace != null))
-                m_LogContents.Append(newLine + DateTime.Now.ToString("yyyy-MM-dd-HH.mm.ss", CultureInfo.CurrentCulture) + "   Stack Trace    : " + exceptiontolog.StackTrace.ToString().Trim());
+                m_LogContents.Append(newLine + DateTime.Now.ToString("yyyy-MM-dd-HH.mm.ss", CultureInfo.CurrentCulture) + "   Stack Trace    : " + exceptiontolog.StackTrace.Trim());
 
             // GetInnerExceptionText starts from the inner exception and follows its chain; with no
             // inner exception the line is left empty.
             if ((exceptionDescriptionLevel & ExceptionDescriptionLevels.InnerException) == ExceptionDescriptionLevels.InnerException)
                 m_LogContents.Append(newLine + DateTime.Now.ToString("yyyy-MM-dd-HH.mm.ss", CultureInfo.CurrentCulture) + "   Inner Excption : " + GetInnerExceptionText(exceptiontolog.InnerException));
            
-            m_LogContents.Append("\r\n-------------------------------------------------------------------");
+            m_LogContents.Append(newLine + "-------------------------------------------------------------------");
 
-            result = true;
-
-            return result;
+            return true;
         }
 
         /// <summary>
