@@ -141,9 +141,8 @@ namespace System.Data.SqlServerCe
 
         public int ExecuteNonQuery()
         {
-            SqliteCommand command = Prepare();
             RefuseTakenConstraintNames();
-            return command.ExecuteNonQuery();
+            return Prepare().ExecuteNonQuery();
         }
 
         public SqlCeDataReader ExecuteReader()
